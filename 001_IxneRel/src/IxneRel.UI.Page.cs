@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Web;
+
+namespace IxneRel.UI
+{
+    /// <summary>
+    /// 页面基类
+    /// </summary>
+    public class Page : System.Web.UI.Page
+    {
+        private Dictionary<string, string> configuration = new Dictionary<string, string>();
+        public Dictionary<string, string> Configuration { get { return configuration; } }
+
+        //输出脚本
+        public void JWrite(string script)
+        {
+            HttpContext.Current.Response.Write("<script language=javascript>" + script + "</script>");
+        }
+
+        //分页按钮
+        public string GetPagedButtons(int pagenow, int pagecount, int pageSize, int amount)
+        {
+            return PagedButtons(pagenow, pagecount, "共 " + amount + " 条记录 每页 " + pageSize + " 条 ");
+        }
+
+        public string GetPagedButtons(int curpage, int pagecount, int amount)
+        {
+            return PagedButtons(curpage, pagecount, "共 " + amount + " 条记录 ");
+        }
+
+        private static string PagedButtons(int pagenow, int pagecount, string strButtons)
+        {
+            return strButtons + "第 " + pagenow + "/" + pagecount + " 页 "
+                + PageLink(1, "首页", pagenow, pagecount) + " " + PageLink(pagenow - 1, "上一页", pagenow, pagecount) + " "
+                + PageLink(pagenow + 1, "下一页", pagenow, pagecount) + " " + PageLink(pagecount, "尾页", pagenow, pagecount);
+        }
+
+        private static string PageLink(int page, string text, int pagenow, int pagecount)
+        {
+            if (page == pagenow || page < 1 || page > pagecount) return text;
+            NameValueCollection query = HttpUtility.ParseQueryString(HttpContext.Current.Request.Url.Query);
+            query["page"] = page.ToString();
+            return "<a href=?" + query + ">" + text + "</a>";
+        }
+
+        //栏目深度缩进
+        public string ConvertDepth(object depth)
+        {
+            return new string('　', Convert.ToInt32(depth));
+        }
+    }
+}
