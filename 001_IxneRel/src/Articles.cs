@@ -39,7 +39,7 @@ namespace IxneRel
                 // Cid is set before Initialize runs, but Initialize replaces it with the query
                 // string "id" whenever that is present.
                 Cid = Convert.ToInt32(cid);
-                Initialize(cid);
+                Initialize(null);
             }
         }
         //不带查询的
