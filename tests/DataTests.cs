@@ -81,7 +81,7 @@ namespace IxneRel.Tests
         public void UpdateReturnsNewIdsAndExecuteCountsRows()
         {
             Site.Db(Friends + "; delete from d_users");
-            Assert.Equal("7 f7|1 u|6", Result(Site.Run("", () =>
+            Assert.Equal("7 7|1 1|6", Result(Site.Run("", () =>
             {
                 OleDbClient r = new OleDbClient();
                 r.Fill("select * from b_friends", "friends");
@@ -90,9 +90,9 @@ namespace IxneRel.Tests
                 r.Fill("select * from d_users", "users");
                 r.Data.Tables["users"].Rows.Add(null, "u", "p", "n", 1);
                 string user = r.Update("users", 2);
-                r.Fill("select * from b_friends where id = " + friend, "check");
-                r.Fill("select * from d_users where id = " + user, "check2");
-                return friend + " " + r.Data.Tables["check"].Rows[0]["l_title"] + "|" + user + " " + r.Data.Tables["check2"].Rows[0]["username"]
+                r.Fill("select id from b_friends where l_title = 'f7'", "check");
+                r.Fill("select id from d_users where username = 'u'", "check2");
+                return friend + " " + r.Data.Tables["check"].Rows[0]["id"] + "|" + user + " " + r.Data.Tables["check2"].Rows[0]["id"]
                     + "|" + r.Execute("update b_friends set l_url = 'v' where l_logo = ''");
             })));
         }
@@ -147,15 +147,15 @@ namespace IxneRel.Tests
         public void SqlDbClientSaves()
         {
             Site.Db(Friends);
-            Assert.Equal("7 7 f7|1", Result(Site.Run("", () =>
+            Assert.Equal("7 7 7|1", Result(Site.Run("", () =>
             {
                 SqlDbClient r = new SqlDbClient();
                 r.Fill("select * from b_friends", "friends");
                 r.Data.Tables["friends"].Rows.Add(null, "f7", "u7", "");
                 string id = r.Update("friends");
                 string identity = r.GetIdentity();
-                r.Fill("select * from b_friends where id = " + id, "check");
-                return id + " " + identity + " " + r.Data.Tables["check"].Rows[0]["l_title"] + "|" + r.Execute("delete from b_friends where id = 1");
+                r.Fill("select id from b_friends where l_title = 'f7'", "check");
+                return id + " " + identity + " " + r.Data.Tables["check"].Rows[0]["id"] + "|" + r.Execute("delete from b_friends where id = 1");
             })));
         }
 
