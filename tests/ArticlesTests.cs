@@ -33,8 +33,8 @@ namespace IxneRel.Tests
         {
             Site.Db(Tree);
             Assert.Equal("C - B - A - |<a href=../news-1.aspx>A</a> > <a href=../b.aspx>B</a> > <a href=../news-3.aspx>C</a> > |C|1",
-                Result(Site.Run("", () => { Articles a = new Articles(3); return a.Title + "|" + a.Path + "|" + a.ClassName + "|" + a.Root; })));
-            Assert.Equal("B", Result(Site.Run("id=2", () => new Articles(3).ClassName)));
+                Site.Result(Site.Run("", () => { Articles a = new Articles(3); return a.Title + "|" + a.Path + "|" + a.ClassName + "|" + a.Root; })));
+            Assert.Equal("B", Site.Result(Site.Run("id=2", () => new Articles(3).ClassName)));
         }
 
         [Fact]
@@ -53,7 +53,7 @@ namespace IxneRel.Tests
             Site.Db("delete from b_article_categories; insert into b_article_categories (id, name, parent, depth, link, foldername, hidden, orderflag) values"
                 + " (1, 'One', 0, 0, '', 'news', 0, 2), (2, 'Two', 0, 0, 'two.aspx', '', 0, 1), (3, 'Hid', 0, 0, '', 'h', 1, 0),"
                 + " (4, 'Kid', 1, 1, '', 'news', 0, 0), (5, 'HidKid', 2, 1, '', 'news', 1, 0), (6, 'Deep', 4, 2, '', 'news', 0, 0)");
-            string menu = Result(Site.Run("", () => Articles.ShowMenu()));
+            string menu = Site.Result(Site.Run("", () => Articles.ShowMenu()));
             Assert.StartsWith("<span class=menuitem><a href=/>网站首页</a></span><span class=menuitem><a id=\"menu2\" href=../two.aspx>Two</a></span>"
                 + "<span class=menuitem><a id=\"menu1\" href=../news-1.aspx>One</a></span><script language=javascript>", menu);
             Assert.Contains("var menu1 = ms.addMenu(document.getElementById('menu1'));\r\nmenu1.addItem('  &nbsp;Kid&nbsp;  ', '../news-4.aspx');\r\nmtDropDown.renderAll();", menu);
@@ -69,14 +69,7 @@ namespace IxneRel.Tests
             Assert.Equal("<select style='width:152px' onchange=\"if(this.options[this.selectedIndex].value!=''){window.open(this.options[this.selectedIndex].value,'_blank');}\">"
                 + "<option value=''>相关网站链接</option><option value='http://p/'>Plain</option></select>"
                 + "|<a href='http://l/'><img src=l.gif width=88 height=31 border=0></a>",
-                Result(Site.Run("", () => Articles.ShowLinks(0) + "|" + Articles.ShowLinks(1))));
-        }
-
-        // What the job returned, when the response wrote nothing.
-        internal static string Result(string run)
-        {
-            Assert.EndsWith("\n--\n", run);
-            return run.Substring(0, run.Length - 4);
+                Site.Result(Site.Run("", () => Articles.ShowLinks(0) + "|" + Articles.ShowLinks(1))));
         }
     }
 }

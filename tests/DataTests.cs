@@ -4,7 +4,6 @@ using System.Web;
 using System.Web.UI.WebControls;
 using IxneRel.Data;
 using Xunit;
-using static IxneRel.Tests.ArticlesTests;
 
 namespace IxneRel.Tests
 {
@@ -17,7 +16,7 @@ namespace IxneRel.Tests
         public void SettingsComeFromConfig()
         {
             Site.Db("update b_config set title='T', keywords='K', description='D', address='A', tel='1', fax='2', email='e@x', icp='I'");
-            Assert.Equal("T K D A 1 2 e@x I", Result(Site.Run("", () =>
+            Assert.Equal("T K D A 1 2 e@x I", Site.Result(Site.Run("", () =>
             {
                 OleDbClient r = new OleDbClient();
                 return string.Join(" ", new[] { "title", "keywords", "description", "address", "tel", "fax", "email", "icp" }.Select(key => r.Configuration[key]));
@@ -28,14 +27,14 @@ namespace IxneRel.Tests
         public void CategoriesListChildsDepthFirst()
         {
             Site.Db("delete from b_article_categories; insert into b_article_categories (id, name, parent) values (1, 'a', 0), (2, 'b', 1), (3, 'c', 1), (4, 'd', 2), (5, 'e', 0)");
-            Assert.Equal("2,4,3,1|x", Result(Site.Run("", () => new Categories(null, "1").Childs + "|" + new Categories(null, "x").Childs)));
+            Assert.Equal("2,4,3,1|x", Site.Result(Site.Run("", () => new Categories(null, "1").Childs + "|" + new Categories(null, "x").Childs)));
         }
 
         [Fact]
         public void BindFillsControlsAndShowsFooterWhenEmpty()
         {
             Site.Db(Friends + "; delete from b_article_categories; insert into b_article_categories (id, name, depth) values (1, 'top', 0), (2, 'sub', 2)");
-            Assert.Equal("6 False|0 True|6 False|top=1 　　sub=2|none=n1|f1=u1 f2=u2", Result(Site.Run("", () =>
+            Assert.Equal("6 False|0 True|6 False|top=1 　　sub=2|none=n1|f1=u1 f2=u2", Site.Result(Site.Run("", () =>
             {
                 OleDbClient r = new OleDbClient();
                 DataGrid grid = new DataGrid();
@@ -59,9 +58,9 @@ namespace IxneRel.Tests
         {
             Site.Db(Friends);
             Assert.Equal("1,2|1,2|共 5 条记录 每页 2 条 第 1/3 页 首页 上一页 <a href=?id=7&page=2>下一页</a> <a href=?id=7&page=3>尾页</a>",
-                Result(Site.Run("id=7", PagedJob)));
+                Site.Result(Site.Run("id=7", PagedJob)));
             Assert.Equal("4,5|4,5|共 5 条记录 每页 2 条 第 2/3 页 <a href=?id=7&page=1>首页</a> <a href=?id=7&page=1>上一页</a> <a href=?id=7&page=3>下一页</a> <a href=?id=7&page=3>尾页</a>",
-                Result(Site.Run("id=7&page=2", PagedJob)));
+                Site.Result(Site.Run("id=7&page=2", PagedJob)));
         }
 
         static string PagedJob()
@@ -81,7 +80,7 @@ namespace IxneRel.Tests
         public void UpdateReturnsNewIdsAndExecuteCountsRows()
         {
             Site.Db(Friends + "; delete from d_users");
-            Assert.Equal("7 7|1 1|6", Result(Site.Run("", () =>
+            Assert.Equal("7 7|1 1|6", Site.Result(Site.Run("", () =>
             {
                 OleDbClient r = new OleDbClient();
                 r.Fill("select * from b_friends", "friends");
@@ -101,7 +100,7 @@ namespace IxneRel.Tests
         public void LoginFillsSessionOnlyForRightPassword()
         {
             Site.Db("delete from d_users; insert into d_users (id, username, password, nickname, groupid) values (9, 'mary', 'pw', 'M', 3)");
-            Assert.Equal("True 9 mary M 3|False|False", Result(Site.Run("", () =>
+            Assert.Equal("True 9 mary M 3|False|False", Site.Result(Site.Run("", () =>
             {
                 OleDbClient r = new OleDbClient();
                 var session = HttpContext.Current.Session;
@@ -113,7 +112,7 @@ namespace IxneRel.Tests
         [Fact]
         public void CheckPurviewByAdminLevel()
         {
-            Assert.Equal("False|True False|True", Result(Site.Run("", () =>
+            Assert.Equal("False|True False|True", Site.Result(Site.Run("", () =>
             {
                 var session = HttpContext.Current.Session;
                 string none = User.CheckPurview(1).ToString();
@@ -130,7 +129,7 @@ namespace IxneRel.Tests
         {
             Site.Db(Friends);
             Assert.Equal("4,5|共 5 条记录 每页 2 条 第 2/3 页 <a href=?page=1>首页</a> <a href=?page=1>上一页</a> <a href=?page=3>下一页</a> <a href=?page=3>尾页</a>"
-                + "|2 共 6 条记录 第 2/2 页 <a href=?page=1>首页</a> <a href=?page=1>上一页</a> 下一页 尾页", Result(Site.Run("page=2", () =>
+                + "|2 共 6 条记录 第 2/2 页 <a href=?page=1>首页</a> <a href=?page=1>上一页</a> 下一页 尾页", Site.Result(Site.Run("page=2", () =>
             {
                 SqlDbClient r = (SqlDbClient)HttpContext.Current.Handler;
                 DataGrid grid = new DataGrid();
@@ -147,7 +146,7 @@ namespace IxneRel.Tests
         public void SqlDbClientSaves()
         {
             Site.Db(Friends);
-            Assert.Equal("7 7 7|1", Result(Site.Run("", () =>
+            Assert.Equal("7 7 7|1", Site.Result(Site.Run("", () =>
             {
                 SqlDbClient r = new SqlDbClient();
                 r.Fill("select * from b_friends", "friends");

@@ -6,6 +6,7 @@ using System.Web.Hosting;
 using System.Web.SessionState;
 using IxneRel.Data;
 using Mono.Data.Sqlite;
+using Xunit;
 
 namespace IxneRel.Tests
 {
@@ -58,6 +59,13 @@ namespace IxneRel.Tests
         {
             if (host == null) host = Start();
             return host.Request(page, query, job);
+        }
+
+        // What the job returned, when the response wrote nothing.
+        public static string Result(string run)
+        {
+            Assert.EndsWith("\n--\n", run);
+            return run.Substring(0, run.Length - 4);
         }
 
         public string Request(string page, string query, Func<string> job)
