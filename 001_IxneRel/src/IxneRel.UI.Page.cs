@@ -32,15 +32,15 @@ namespace IxneRel.UI
 
         private static string PagedButtons(int pagenow, int pagecount, string strButtons)
         {
+            NameValueCollection query = HttpUtility.ParseQueryString(HttpContext.Current.Request.Url.Query);
             return strButtons + "第 " + pagenow + "/" + pagecount + " 页 "
-                + PageLink(1, "首页", pagenow, pagecount) + " " + PageLink(pagenow - 1, "上一页", pagenow, pagecount) + " "
-                + PageLink(pagenow + 1, "下一页", pagenow, pagecount) + " " + PageLink(pagecount, "尾页", pagenow, pagecount);
+                + PageLink(query, 1, "首页", pagenow, pagecount) + " " + PageLink(query, pagenow - 1, "上一页", pagenow, pagecount) + " "
+                + PageLink(query, pagenow + 1, "下一页", pagenow, pagecount) + " " + PageLink(query, pagecount, "尾页", pagenow, pagecount);
         }
 
-        private static string PageLink(int page, string text, int pagenow, int pagecount)
+        private static string PageLink(NameValueCollection query, int page, string text, int pagenow, int pagecount)
         {
             if (page == pagenow || page < 1 || page > pagecount) return text;
-            NameValueCollection query = HttpUtility.ParseQueryString(HttpContext.Current.Request.Url.Query);
             query["page"] = page.ToString();
             return "<a href=?" + query + ">" + text + "</a>";
         }
