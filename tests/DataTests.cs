@@ -97,6 +97,12 @@ namespace IxneRel.Tests
         }
 
         [Fact]
+        public void CompressReportsAFailedCompaction()
+        {
+            Assert.ThrowsAny<System.Exception>(() => OleDbClient.Compress(@"C:\site\App_Data\missing.mdb"));
+        }
+
+        [Fact]
         public void LoginFillsSessionOnlyForRightPassword()
         {
             Site.Db("delete from d_users; insert into d_users (id, username, password, nickname, groupid) values (9, 'mary', 'pw', 'M', 3)");

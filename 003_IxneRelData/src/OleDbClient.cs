@@ -202,20 +202,15 @@ namespace IxneRel.Data
         {
             string dbpath2 = dbpath.Substring(0, dbpath.LastIndexOf("\\")) + "\\ICache.tmp";
 
-            try
-            {
-                string sourceConnStr = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + dbpath;
-                string destConnStr = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + dbpath2;
+            string sourceConnStr = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + dbpath;
+            string destConnStr = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + dbpath2;
 
-                object objJet = Activator.CreateInstance(System.Type.GetTypeFromProgID("JRO.JetEngine"));
-                object[] objpar = new Object[] { sourceConnStr, destConnStr };
-                objJet.GetType().InvokeMember("CompactDatabase", System.Reflection.BindingFlags.InvokeMethod, null, objJet, objpar);
-                System.IO.File.Delete(dbpath);
-                System.IO.File.Move(dbpath2, dbpath);
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(objJet);
-                objJet = null;
-            }
-            catch { }
+            object objJet = Activator.CreateInstance(System.Type.GetTypeFromProgID("JRO.JetEngine"));
+            object[] objpar = new Object[] { sourceConnStr, destConnStr };
+            objJet.GetType().InvokeMember("CompactDatabase", System.Reflection.BindingFlags.InvokeMethod, null, objJet, objpar);
+            System.IO.File.Replace(dbpath2, dbpath, null);
+            System.Runtime.InteropServices.Marshal.ReleaseComObject(objJet);
+            objJet = null;
         }
 	}
 	#endregion
