@@ -86,8 +86,7 @@ namespace IxneRel.Data
             int amount = int.Parse(Data.Tables["count"].Rows[0]["count_1"].ToString());
             int pagenow;
             int pagecount = (int)Math.Ceiling((double)amount / (double)pageSize);
-            if (Request.QueryString["page"] != null) pagenow = Convert.ToInt32(Request.QueryString["page"]);
-            else pagenow = 1;
+            if (!int.TryParse(Request.QueryString["page"], out pagenow) || pagenow < 1) pagenow = 1;
 
             sql = "Select top " + pageSize + sql + filter;
             if (pagenow > 1)
@@ -123,8 +122,7 @@ namespace IxneRel.Data
             int amount = int.Parse(Data.Tables["count"].Rows[0]["count_1"].ToString());
             int pagenow;
             int pagecount = (int)Math.Ceiling((double)amount / (double)pageSize);
-            if (Request.QueryString["page"] != null) pagenow = Convert.ToInt32(Request.QueryString["page"]);
-            else pagenow = 1;
+            if (!int.TryParse(Request.QueryString["page"], out pagenow) || pagenow < 1) pagenow = 1;
 
             sql = "Select top " + pageSize + sql + filter;
             if (pagenow > 1)

@@ -66,8 +66,7 @@ namespace IxneRel.Data
             int amount = int.Parse(Data.Tables["count"].Rows[0]["count"].ToString());
             int pagenow;
             int pagecount = (int)Math.Ceiling((double)amount / (double)pageSize);
-            if (Request.QueryString["page"] != null) pagenow = Convert.ToInt32(Request.QueryString["page"]);
-            else pagenow = 1;
+            if (!int.TryParse(Request.QueryString["page"], out pagenow) || pagenow < 1) pagenow = 1;
 
             sql = "Select top " + pageSize + sql + filter;
             sql = sql + " and id not in (select top " + pageSize * (pagenow - 1) + " id from " + srcTable + filter + " order by " + order + ") order by " + order;
@@ -97,8 +96,7 @@ namespace IxneRel.Data
         public void BindList(string command, string srcTable, DataList srcDataList, int pagesize, Label srcLabel)
         {
             int curpage;
-            if (Request.QueryString["page"] != null) curpage = Convert.ToInt32(Request.QueryString["page"]);
-            else curpage = 1;
+            if (!int.TryParse(Request.QueryString["page"], out curpage) || curpage < 1) curpage = 1;
 
             Fill(command, srcTable);
 
@@ -119,8 +117,7 @@ namespace IxneRel.Data
             int amount = int.Parse(Data.Tables["count"].Rows[0]["count"].ToString());
             int pagenow;
             int pagecount = (int)Math.Ceiling((double)amount / (double)pageSize);
-            if (Request.QueryString["page"] != null) pagenow = Convert.ToInt32(Request.QueryString["page"]);
-            else pagenow = 1;
+            if (!int.TryParse(Request.QueryString["page"], out pagenow) || pagenow < 1) pagenow = 1;
 
             sql = "Select top " + pageSize + sql + filter;
             sql = sql + " and id not in (select top " + pageSize * (pagenow - 1) + " id from " + srcTable + filter + " order by " + order + ") order by " + order;
