@@ -48,13 +48,13 @@ namespace IxneRel.Data
             mData.Dispose();
             mAdapter.Dispose();
 
-            this.Unload += new EventHandler(SqlDbClient_Unload);
+            this.Unload += new EventHandler(OleDbClient_Unload);
         }
 
         public OleDbClient(string dbpath) : this(dbpath, null) { }
         public OleDbClient() : this(System.Configuration.ConfigurationSettings.AppSettings["OleConnString"], null) { }
 
-        public void SqlDbClient_Unload(object sender, EventArgs e)
+        public void OleDbClient_Unload(object sender, EventArgs e)
         {
             Dispose();
         }
@@ -164,7 +164,7 @@ namespace IxneRel.Data
         public string Update(string srcTable)
         {
             OleDbDataAdapter adapter = (OleDbDataAdapter)adapters[0];
-            using (OleDbCommandBuilder scb = new OleDbCommandBuilder(adapter))
+            using (OleDbCommandBuilder ocb = new OleDbCommandBuilder(adapter))
             {
                 adapter.Update(data, srcTable);
                 data.Tables[srcTable].AcceptChanges();
@@ -176,7 +176,7 @@ namespace IxneRel.Data
         public string Update(string srcTable, int index)
         {
             OleDbDataAdapter adapter = (OleDbDataAdapter)adapters[index];
-            using (OleDbCommandBuilder scb = new OleDbCommandBuilder(adapter))
+            using (OleDbCommandBuilder ocb = new OleDbCommandBuilder(adapter))
             {
                 adapter.Update(data, srcTable);
                 data.Tables[srcTable].AcceptChanges();
