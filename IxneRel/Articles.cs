@@ -68,13 +68,12 @@ namespace IxneRel
         //栏目导航组装
         private void Initialize(object parent)
         {
-            int cid;
             // This runs again on every recursive call, so a present query-string id always
             // overrides the Cid given to the constructor.
             if (HttpContext.Current.Request.QueryString["id"] != null) Cid = int.Parse(HttpContext.Current.Request.QueryString["id"]);
             // A null parent means this is the first call, which uses Cid. Recursive calls pass the
             // parent column, so each step climbs one level toward the root.
-            cid = (parent == null) ? Cid : int.Parse(parent.ToString());
+            int cid = (parent == null) ? Cid : int.Parse(parent.ToString());
 
             R.Fill("select * from [b_article_categories] where id = " + cid, "data_category");
             // This assumes the category exists. With no matching row, Rows[0] throws.

@@ -48,12 +48,10 @@ namespace IxneRel {
         /// <returns>布尔值</returns>
         public static bool CheckPurview(int limit) {
             bool result = false;
-            string[] strArray;
             if ((HttpContext.Current.Session["adminid"] != null) && (HttpContext.Current.Session["adminid"].ToString() != "")) {
                 if ((int.Parse(HttpContext.Current.Session["adminid"].ToString()) < 4) && (limit > 0)) {
 
-                    strArray = HttpContext.Current.Session["purview"].ToString().Split(new char[] { ',' });
-                    foreach (string str in strArray) {
+                    foreach (string str in HttpContext.Current.Session["purview"].ToString().Split(new char[] { ',' })) {
                         if (int.Parse(str) == limit) {
                             result = true;
                             break;

@@ -85,7 +85,7 @@ namespace IxneRel.Data
             Fill("Select count(id) as count_1 from " + srcTable + filter, "count");
             int amount = int.Parse(Data.Tables["count"].Rows[0]["count_1"].ToString());
             int pagenow;
-            int pagecount = (int)Math.Ceiling((double)amount / (double)pageSize);
+            int pagecount = (int)Math.Ceiling((double)amount / pageSize);
             if (!int.TryParse(Request.QueryString["page"], out pagenow) || pagenow < 1) pagenow = 1;
 
             sql = "Select top " + pageSize + sql + filter;
@@ -121,7 +121,7 @@ namespace IxneRel.Data
             Fill("Select count(id) as count_1 from " + srcTable + filter, "count");
             int amount = int.Parse(Data.Tables["count"].Rows[0]["count_1"].ToString());
             int pagenow;
-            int pagecount = (int)Math.Ceiling((double)amount / (double)pageSize);
+            int pagecount = (int)Math.Ceiling((double)amount / pageSize);
             if (!int.TryParse(Request.QueryString["page"], out pagenow) || pagenow < 1) pagenow = 1;
 
             sql = "Select top " + pageSize + sql + filter;
@@ -204,11 +204,9 @@ namespace IxneRel.Data
             string destConnStr = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + dbpath2;
 
             object objJet = Activator.CreateInstance(System.Type.GetTypeFromProgID("JRO.JetEngine"));
-            object[] objpar = new Object[] { sourceConnStr, destConnStr };
-            objJet.GetType().InvokeMember("CompactDatabase", System.Reflection.BindingFlags.InvokeMethod, null, objJet, objpar);
+            objJet.GetType().InvokeMember("CompactDatabase", System.Reflection.BindingFlags.InvokeMethod, null, objJet, new object[] { sourceConnStr, destConnStr });
             System.IO.File.Replace(dbpath2, dbpath, null);
             System.Runtime.InteropServices.Marshal.ReleaseComObject(objJet);
-            objJet = null;
         }
 	}
 	#endregion

@@ -65,7 +65,7 @@ namespace IxneRel.Data
             Fill("Select count(id) as count from " + srcTable + filter, "count");
             int amount = int.Parse(Data.Tables["count"].Rows[0]["count"].ToString());
             int pagenow;
-            int pagecount = (int)Math.Ceiling((double)amount / (double)pageSize);
+            int pagecount = (int)Math.Ceiling((double)amount / pageSize);
             if (!int.TryParse(Request.QueryString["page"], out pagenow) || pagenow < 1) pagenow = 1;
 
             sql = "Select top " + pageSize + sql + filter;
@@ -116,7 +116,7 @@ namespace IxneRel.Data
             Fill("Select count(id) as count from " + srcTable + filter, "count");
             int amount = int.Parse(Data.Tables["count"].Rows[0]["count"].ToString());
             int pagenow;
-            int pagecount = (int)Math.Ceiling((double)amount / (double)pageSize);
+            int pagecount = (int)Math.Ceiling((double)amount / pageSize);
             if (!int.TryParse(Request.QueryString["page"], out pagenow) || pagenow < 1) pagenow = 1;
 
             sql = "Select top " + pageSize + sql + filter;
