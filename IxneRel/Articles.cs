@@ -30,17 +30,10 @@ namespace IxneRel
                 R = r;
             }
 
-            if (cid == null)
-            {
-                Initialize(null);
-            }
-            else
-            {
-                // Cid is set before Initialize runs, but Initialize replaces it with the query
-                // string "id" whenever that is present.
-                Cid = Convert.ToInt32(cid);
-                Initialize(null);
-            }
+            // Cid is set before Initialize runs, but Initialize replaces it with the query
+            // string "id" whenever that is present.
+            if (cid != null) Cid = Convert.ToInt32(cid);
+            Initialize(null);
         }
         //不带查询的
         public Articles(OleDbClient r) : this(r, null)
