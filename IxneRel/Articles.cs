@@ -164,7 +164,7 @@ namespace IxneRel
             string strStar = "";
             // The loop draws one star per unit, so 3 gives three images and 0 or a negative value
             // gives none.
-            for (int i = 1; !(i > int.Parse(dr.ToString())); i++)
+            for (int i = 1; i <= int.Parse(dr.ToString()); i++)
             {
                 strStar += "<img src=../images/star.gif>";
             }
