@@ -84,9 +84,8 @@ namespace IxneRel.Data
         {
             Fill("Select count(id) as count_1 from " + srcTable + filter, "count");
             int amount = int.Parse(Data.Tables["count"].Rows[0]["count_1"].ToString());
-            int pagenow;
+            int pagenow = GetPageNow();
             int pagecount = (int)Math.Ceiling((double)amount / pageSize);
-            if (!int.TryParse(Request.QueryString["page"], out pagenow) || pagenow < 1) pagenow = 1;
 
             sql = "Select top " + pageSize + sql + filter;
             if (pagenow > 1)
@@ -120,9 +119,8 @@ namespace IxneRel.Data
         {
             Fill("Select count(id) as count_1 from " + srcTable + filter, "count");
             int amount = int.Parse(Data.Tables["count"].Rows[0]["count_1"].ToString());
-            int pagenow;
+            int pagenow = GetPageNow();
             int pagecount = (int)Math.Ceiling((double)amount / pageSize);
-            if (!int.TryParse(Request.QueryString["page"], out pagenow) || pagenow < 1) pagenow = 1;
 
             sql = "Select top " + pageSize + sql + filter;
             if (pagenow > 1)

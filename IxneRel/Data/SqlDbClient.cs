@@ -64,9 +64,8 @@ namespace IxneRel.Data
         {
             Fill("Select count(id) as count from " + srcTable + filter, "count");
             int amount = int.Parse(Data.Tables["count"].Rows[0]["count"].ToString());
-            int pagenow;
+            int pagenow = GetPageNow();
             int pagecount = (int)Math.Ceiling((double)amount / pageSize);
-            if (!int.TryParse(Request.QueryString["page"], out pagenow) || pagenow < 1) pagenow = 1;
 
             sql = "Select top " + pageSize + sql + filter;
             sql = sql + " and id not in (select top " + pageSize * (pagenow - 1) + " id from " + srcTable + filter + " order by " + order + ") order by " + order;
@@ -95,8 +94,7 @@ namespace IxneRel.Data
 
         public void BindList(string command, string srcTable, DataList srcDataList, int pagesize, Label srcLabel)
         {
-            int curpage;
-            if (!int.TryParse(Request.QueryString["page"], out curpage) || curpage < 1) curpage = 1;
+            int curpage = GetPageNow();
 
             Fill(command, srcTable);
 
@@ -115,9 +113,8 @@ namespace IxneRel.Data
         {
             Fill("Select count(id) as count from " + srcTable + filter, "count");
             int amount = int.Parse(Data.Tables["count"].Rows[0]["count"].ToString());
-            int pagenow;
+            int pagenow = GetPageNow();
             int pagecount = (int)Math.Ceiling((double)amount / pageSize);
-            if (!int.TryParse(Request.QueryString["page"], out pagenow) || pagenow < 1) pagenow = 1;
 
             sql = "Select top " + pageSize + sql + filter;
             sql = sql + " and id not in (select top " + pageSize * (pagenow - 1) + " id from " + srcTable + filter + " order by " + order + ") order by " + order;

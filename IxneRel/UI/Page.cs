@@ -19,6 +19,14 @@ namespace IxneRel.UI
             HttpContext.Current.Response.Write("<script language=javascript>" + script + "</script>");
         }
 
+        //当前页码：缺少、非数字或小于 1 时为第 1 页
+        public int GetPageNow()
+        {
+            int pagenow;
+            if (!int.TryParse(HttpContext.Current.Request.QueryString["page"], out pagenow) || pagenow < 1) pagenow = 1;
+            return pagenow;
+        }
+
         //分页按钮
         public string GetPagedButtons(int pagenow, int pagecount, int pageSize, int amount)
         {
